@@ -78,9 +78,10 @@ namespace Uteis.Comum
             // A foreground thread, so it keeps the process alive until the loop ends.
             System.Threading.Thread laThread = new System.Threading.Thread(executar);
             laThread.Name = isNomeThread;
-            laThread.Start();
 
+            // Set before Start, so a thread that ends at once does not leave it true.
             ibThreadExecutando = true;
+            laThread.Start();
         }
 
         protected virtual void executar()
