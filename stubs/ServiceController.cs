@@ -66,18 +66,12 @@ namespace System.ServiceProcess
         /// </summary>
         private void comandar(String asComando, bool abJaNoEstado, int aiCodigoEstado)
         {
-            int liCodigo = abJaNoEstado ? aiCodigoEstado : 0;
+            int liSaida = abJaNoEstado ? -1 : executarScript(asComando);
 
-            if (liCodigo == 0)
-            {
-                int liSaida = executarScript(asComando);
-                liCodigo = liSaida == 0 ? 0 : liSaida == 4 ? 5 : 1066;
-            }
-
-            if (liCodigo != 0)
+            if (liSaida != 0)
             {
                 throw new InvalidOperationException("Não foi possível executar " + asComando + " no serviço " + ServiceName + ".",
-                    new Win32Exception(liCodigo));
+                    new Win32Exception(abJaNoEstado ? aiCodigoEstado : liSaida == 4 ? 5 : 1066));
             }
         }
 
