@@ -40,7 +40,7 @@ namespace Uteis.Comum
         }
 
         /// <summary>
-        /// Returns an empty string when the key path does not exist.
+        /// Returns an empty string when the key path or the value does not exist.
         /// </summary>
         public static string getValorRegistro(string asCaminhoChave, string asChave, int aiTipoRegistro = HKLM)
         {
@@ -50,7 +50,7 @@ namespace Uteis.Comum
             {
                 if (key != null)
                 {
-                    lsRetorno = key.GetValue(asChave).ToString();
+                    lsRetorno = key.GetValue(asChave, "").ToString();
                 }
             }
 
@@ -67,11 +67,14 @@ namespace Uteis.Comum
 
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(CAMINHO_ODBC))
             {
-                foreach (String lsConexao in key.GetValueNames())
+                if (key != null)
                 {
-                    if (Utils.compararString(key.GetValue(lsConexao).ToString(), "SQL Anywhere 16") == 0)
+                    foreach (String lsConexao in key.GetValueNames())
                     {
-                        laLista.Add(lsConexao);
+                        if (Utils.compararString(key.GetValue(lsConexao).ToString(), "SQL Anywhere 16") == 0)
+                        {
+                            laLista.Add(lsConexao);
+                        }
                     }
                 }
             }

@@ -164,13 +164,13 @@ namespace Uteis.Comum
 
         /// <summary>
         /// Returns at once when the thread is not running. Otherwise it blocks, with no timeout,
-        /// until the thread is between cycles inside aguardar.
+        /// until the thread is between cycles inside aguardar or has ended.
         /// </summary>
         public void aguardarThreadPausada()
         {
             if (ibThreadExecutando)
             {
-                while (!ibThreadAguardando)
+                while (ibThreadExecutando && !ibThreadAguardando)
                 {
                     System.Threading.Thread.Sleep(500);
                 }

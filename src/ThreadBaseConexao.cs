@@ -125,13 +125,11 @@ namespace Uteis.Comum
             }
             finally
             {
-                // In single-connection mode the connection is closed here, even after an
+                // The connection still open is closed here, in either mode, even after an
                 // exception.
-                if (!ibConectaNoCiclo)
-                {
-                    desconectar();
-                }
-                else
+                desconectar();
+
+                if (ibConectaNoCiclo)
                 {
                     ibPrimeiraConexao = false;
                 }
@@ -218,10 +216,13 @@ namespace Uteis.Comum
             ibPararThread = true;
 
             // The connection reconnects automatically, so it is told to abandon reconnection
-            // before the wait begins.
-            if (iConexao != null)
+            // before the wait begins. iConexao is read once, as the thread may set it to null at
+            // any moment.
+            ConexaoBanco loConexao = iConexao;
+
+            if (loConexao != null)
             {
-                iConexao.ibAbortarReconexao = true;
+                loConexao.ibAbortarReconexao = true;
             }
 
             aguardarThreadFinalizada();

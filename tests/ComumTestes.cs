@@ -39,6 +39,7 @@ namespace Uteis.Comum.Tests
                 Assert.Equal("maquina", ControleRegistro.getValorRegistro(CAMINHO_TESTE, "Valor"));
                 Assert.Equal("usuario", ControleRegistro.getValorRegistro(CAMINHO_TESTE, "Valor", ControleRegistro.HKCU));
                 Assert.Equal("", ControleRegistro.getValorRegistro(CAMINHO_TESTE + @"\NaoExiste", "Valor"));
+                Assert.Equal("", ControleRegistro.getValorRegistro(CAMINHO_TESTE, "NaoExiste"));
             }
             finally
             {

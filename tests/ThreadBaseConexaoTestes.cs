@@ -22,6 +22,7 @@ namespace Uteis.Comum.Tests
             public int iiCiclosParar;
             public int iiConexoes;
             public int iiPrimeirasConexoes;
+            public bool ibLancar;
             public Exception iExcecao;
 
             public ThreadConexaoTeste(String asConexao, bool abConectaNoCiclo, int aiSegundosAguardar) : base("Teste")
@@ -59,6 +60,12 @@ namespace Uteis.Comum.Tests
             protected override void processoThread()
             {
                 inserirLogThread("Ciclo");
+
+                if (ibLancar)
+                {
+                    throw new InvalidOperationException("falha no ciclo");
+                }
+
                 ibPararThread = getLog().Count(lsMensagem => lsMensagem == "Ciclo") == iiCiclosParar;
             }
 
@@ -101,6 +108,19 @@ namespace Uteis.Comum.Tests
             Assert.Equal(laCiclo.Concat(laCiclo), loThread.getLog());
             Assert.Equal(2, loThread.iiConexoes);
             Assert.Equal(1, loThread.iiPrimeirasConexoes);
+        }
+
+        [Fact]
+        public void excecao_no_ciclo_fecha_a_conexao_do_ciclo()
+        {
+            ThreadConexaoTeste loThread = new ThreadConexaoTeste(FONTE_TESTE, true, 0);
+            loThread.ibLancar = true;
+
+            loThread.iniciarThread();
+            loThread.aguardarThreadFinalizada();
+
+            Assert.Equal(new[] { "Thread conectada.", "Ciclo", "Desconectar thread." }, loThread.getLog());
+            Assert.Equal("falha no ciclo", loThread.iExcecao.Message);
         }
 
         [Fact]

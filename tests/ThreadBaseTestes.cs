@@ -10,6 +10,7 @@ namespace Uteis.Comum.Tests
         private class ThreadTeste : ThreadBase
         {
             public int iiCiclos;
+            public int iiMilissegundosCiclo;
             public bool ibProcessar = true;
             public bool ibLancar;
             public bool ibDepoisExecutar;
@@ -29,6 +30,7 @@ namespace Uteis.Comum.Tests
             protected override void processoThread()
             {
                 iiCiclos++;
+                Thread.Sleep(iiMilissegundosCiclo);
 
                 if (ibLancar)
                 {
@@ -100,8 +102,10 @@ namespace Uteis.Comum.Tests
         {
             ThreadTeste loThread = new ThreadTeste(1, false);
             loThread.ibLancar = true;
+            loThread.iiMilissegundosCiclo = 1000;
 
             loThread.iniciarThread();
+            Assert.True(Task.Run(() => loThread.aguardarThreadPausada()).Wait(TimeSpan.FromSeconds(10)));
             loThread.aguardarThreadFinalizada();
 
             Assert.Equal(1, loThread.iiCiclos);
