@@ -151,23 +151,24 @@ namespace Uteis.Comum
         }
 
         /// <summary>
-        /// Only states 1, 3 and 4 are logged. Other values are ignored.
+        /// Only ESTADO_CONECTADA, ESTADO_PERDIDA and ESTADO_RECUPERADA are logged. Other values are
+        /// ignored.
         /// </summary>
         public void alterouEstadoConexao(int aiEstado)
         {
             switch (aiEstado)
             {
-                case 1:
+                case ConexaoBanco.ESTADO_CONECTADA:
                     {
                         inserirLogThread("Thread conectada.");
                         break;
                     }
-                case 3:
+                case ConexaoBanco.ESTADO_PERDIDA:
                     {
                         inserirLogThread("Thread com conexão perdida.");
                         break;
                     }
-                case 4:
+                case ConexaoBanco.ESTADO_RECUPERADA:
                     {
                         inserirLogThread("Thread com conexão recuperada.");
                         break;
