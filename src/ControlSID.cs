@@ -28,7 +28,7 @@ namespace Uteis.Comum
         /// </summary>
         public static string GetSid()
         {
-            string username = WindowsIdentity.GetCurrent().Name.ToString();
+            string username = WindowsIdentity.GetCurrent().Name;
 
             IntPtr securityIdentifier = IntPtr.Zero;
             Int32 sidLength = 0;
